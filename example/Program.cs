@@ -4,12 +4,17 @@ namespace NationalInstruments.UsrpHost.Example
   using System.Collections.Generic;
   using System.ComponentModel.Composition.Hosting;
   using System.IO;
+  using System.Linq;
+  using System.Runtime.InteropServices;
+  using NationalInstruments.DataTypes;
+  using NationalInstruments.Dfir;
   using NationalInstruments.Dfir.Transforms;
   using NationalInstruments.SourceModel.Envoys;
   using NationalInstruments.VI.Dfir;
 
   /// <summary>
-  /// The start: does the host's part. It loads the plug-in through MEF and prints what it exports.
+  /// The start: does the host's part. It loads the plug-in through MEF, prints what it exports, and
+  /// compiles a sample property method through the compile-time parts.
   /// </summary>
   public static class Program
   {
@@ -36,6 +41,94 @@ namespace NationalInstruments.UsrpHost.Example
         foreach (var export in container.GetExports<EnvoyServiceFactory, IDictionary<string, object>>())
         {
           Console.WriteLine("EnvoyServiceFactory: " + export.Value.GetType().Name + " of " + ((Type)export.Metadata["ServiceType"]).Name);
+        }
+
+        CompileSampleProperty(container);
+      }
+    }
+
+    /// <summary>
+    /// Creates the call of a sample string property of the UDR class, with its terminals.
+    /// </summary>
+    public static MethodCall CreateSamplePropertyCall(Diagram diagram)
+    {
+      var builder = new NativeMethodTypeBuilder("niusrp2.*", "SampleStringProperty", CallingConvention.StdCall) { ReturnType = PFTypes.Int32 };
+      builder.AddParameter(PFTypes.UInt32.MakePointer(), "UDR_Session");
+      builder.AddParameter(NativeMethodParameterType.CString, "UDR_PropertyValue");
+      builder.AddParameter(PFTypes.Int32, "Argument_Length");
+      builder.AddParameter(PFTypes.Error.MakePointer(), "MethodReturnedError");
+      var methodType = builder.CreateNativeMethodType();
+      var methodCall = MethodCall.CreateWithErrorTerminals(diagram, methodType, methodType.GetExtendedQualifiedName());
+      methodCall.UpdateTerminals();
+      return methodCall;
+    }
+
+    /// <summary>
+    /// Compiles the sample property as the host does: the reference-terminal preamble on the session
+    /// input, then the property-node parts of the UDR class's namespace, printing what each adds.
+    /// </summary>
+    private static void CompileSampleProperty(CompositionContainer container)
+    {
+      var udrClass = NIType.CreateUdrClassType("niUSRP.udr", "niUSRPClass");
+      var diagram = new Diagram();
+      var methodCall = CreateSamplePropertyCall(diagram);
+      foreach (var input in methodCall.InputTerminals)
+      {
+        var source = input.Name == "UDR_Session in" ? Constant.Create(diagram, "usrp refnum", udrClass) : Constant.CreateConstantWithDefaultValue(diagram, input.DataType);
+        WiringHelpers.WireTogether(source.OutputTerminal, input);
+      }
+
+      var properties = Array.Empty<IUdrProperty>();
+      var nodeCount = diagram.Nodes.Count;
+      foreach (var preamble in container.GetExportedValues<IReferenceTerminalPreamble>().Where(part => part.ShouldExecute(udrClass)))
+      {
+        preamble.ExecutePreamble(methodCall.InputTerminals.Single(input => input.Name == "UDR_Session in"), methodCall.InputTerminals[0]);
+      }
+
+      PrintAdded("Reference-terminal preamble", diagram, ref nodeCount);
+      var inputs = methodCall.InputTerminals.ToDictionary(input => input.Name, input => input.ConnectedTerminal);
+      foreach (var preamble in container.GetExports<IUdrPropertyNodePreamble, IDictionary<string, object>>().Where(part => udrClass.IsOfUdrNamespace((string)part.Metadata["UdrNamespace"])))
+      {
+        preamble.Value.Decompose(udrClass, properties, methodCall.MethodType, methodCall.MethodName, inputs);
+      }
+
+      methodCall.InputTerminals.ForEach(input => WiringHelpers.WireTogether(inputs[input.Name], input));
+      PrintAdded("Property-node preamble", diagram, ref nodeCount);
+      Console.WriteLine("  then " + methodCall + ": " + string.Join(", ", methodCall.InputTerminals.Select(input => input.Name + " <- " + input.ConnectedTerminal)));
+      var outputs = new Dictionary<string, MethodOutputTerminalInfo> { ["MethodNodeError"] = new MethodOutputTerminalInfo { MethodTerminal = methodCall.OutputTerminals[0] } };
+      foreach (var parameter in methodCall.MethodType.GetParameters().Where(parameter => parameter.IsInOut))
+      {
+        outputs[parameter.Name] = new MethodOutputTerminalInfo { MethodTerminal = methodCall.GetTerminalInfo(parameter).Output };
+      }
+
+      foreach (var postamble in container.GetExports<IUdrPropertyNodePostamble, IDictionary<string, object>>().Where(part => udrClass.IsOfUdrNamespace((string)part.Metadata["UdrNamespace"])))
+      {
+        postamble.Value.Decompose(udrClass, properties, methodCall.MethodType, methodCall.MethodName, outputs);
+      }
+
+      PrintAdded("Property-node postamble", diagram, ref nodeCount);
+      Console.WriteLine("  MethodReturnedError now comes from " + outputs["MethodReturnedError"].MethodTerminal);
+    }
+
+    /// <summary>
+    /// Prints the nodes added to the diagram since nodeCount, with what feeds each of their inputs.
+    /// </summary>
+    private static void PrintAdded(string part, Diagram diagram, ref int nodeCount)
+    {
+      Console.WriteLine(part + " added:");
+      PrintNodes(diagram.Nodes.Skip(nodeCount), "  ");
+      nodeCount = diagram.Nodes.Count;
+    }
+
+    private static void PrintNodes(IEnumerable<Node> nodes, string indent)
+    {
+      foreach (var node in nodes)
+      {
+        Console.WriteLine(indent + node + ": " + string.Join(", ", node.InputTerminals.Select(input => input.Name + " <- " + input.ConnectedTerminal)));
+        foreach (var caseDiagram in (node as CaseStructure)?.Diagrams ?? new List<Diagram>())
+        {
+          Console.WriteLine(indent + "  case " + caseDiagram.Index + ":");
+          PrintNodes(caseDiagram.Nodes, indent + "    ");
         }
       }
     }

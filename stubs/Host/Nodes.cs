@@ -60,7 +60,7 @@ namespace NationalInstruments.Dfir
 
     public static Constant CreateConstantWithDefaultValue(Diagram diagram, NIType type) => new Constant(diagram, type.DefaultValue, type);
 
-    public override string ToString() => base.ToString() + " " + (Value is string text ? "\"" + text.Replace("\n", "\\n") + "\"" : Value);
+    public override string ToString() => base.ToString() + " " + (Value is string text ? (text.Length > 16 ? text.Length + " characters" : "\"" + text.Replace("\n", "\\n") + "\"") : Value);
   }
 
   /// <summary>Joins its input strings in order.</summary>

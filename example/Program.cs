@@ -6,15 +6,17 @@ namespace NationalInstruments.UsrpHost.Example
   using System.IO;
   using System.Linq;
   using System.Runtime.InteropServices;
+  using NationalInstruments.Core;
   using NationalInstruments.DataTypes;
   using NationalInstruments.Dfir;
   using NationalInstruments.Dfir.Transforms;
+  using NationalInstruments.ExecutionFramework;
   using NationalInstruments.SourceModel.Envoys;
   using NationalInstruments.VI.Dfir;
 
   /// <summary>
-  /// The start: does the host's part. It loads the plug-in through MEF, prints what it exports, and
-  /// compiles a sample property method through the compile-time parts.
+  /// The start: does the host's part. It loads the plug-in through MEF, prints what it exports,
+  /// compiles a sample property method through the compile-time parts, and lists the driver's devices.
   /// </summary>
   public static class Program
   {
@@ -44,7 +46,22 @@ namespace NationalInstruments.UsrpHost.Example
         }
 
         CompileSampleProperty(container);
+        Console.WriteLine("Devices that the name-control provider lists:");
+        foreach (var device in CreateNameControlProvider(container).GetResourcesAsync(new InstanceDataDictionary(), null).Result)
+        {
+          Console.WriteLine("  " + device.Name);
+        }
       }
+    }
+
+    /// <summary>
+    /// Gets the name-control provider as the host does: from the envoy service factory that MEF exports.
+    /// </summary>
+    public static INameControlProvider CreateNameControlProvider(CompositionContainer container)
+    {
+      var factory = container.GetExports<EnvoyServiceFactory, IDictionary<string, object>>().Single(export => (Type)export.Metadata["ServiceType"] == typeof(INameControlProvider)).Value;
+      factory.Host = new CompositionHost(container);
+      return (INameControlProvider)factory.GetService();
     }
 
     /// <summary>

@@ -4,7 +4,7 @@ namespace NationalInstruments.Core
   using System;
   using System.ComponentModel.Composition;
   using System.ComponentModel.Composition.Hosting;
-  using System.Linq;
+  using System.Reflection;
   using System.Xml.Linq;
 
   /// <summary>Creates plug-in objects and satisfies their imports from the host's MEF container.</summary>
@@ -42,8 +42,7 @@ namespace NationalInstruments.Core
     public static NineGridData FromUri(Uri uri)
     {
       var parts = Uri.UnescapeDataString(uri.AbsolutePath).TrimStart('/').Split(";component/");
-      var assembly = AppDomain.CurrentDomain.GetAssemblies().Single(loaded => loaded.GetName().Name == parts[0]);
-      using (var stream = assembly.GetManifestResourceStream(parts[1]))
+      using (var stream = Assembly.Load(parts[0]).GetManifestResourceStream(parts[1]))
       {
         var root = XDocument.Load(stream).Root;
         return new NineGridData { Width = (int)root.Attribute("Width"), Height = (int)root.Attribute("Height") };

@@ -104,27 +104,35 @@ namespace NationalInstruments.UsrpHost.Example
 
       PrintAdded("Reference-terminal preamble", diagram, ref nodeCount);
       var inputs = methodCall.InputTerminals.ToDictionary(input => input.Name, input => input.ConnectedTerminal);
-      foreach (var preamble in container.GetExports<IUdrPropertyNodePreamble, IDictionary<string, object>>().Where(part => udrClass.IsOfUdrNamespace((string)part.Metadata["UdrNamespace"])))
+      foreach (var preamble in PartsFor<IUdrPropertyNodePreamble>(container, udrClass))
       {
-        preamble.Value.Decompose(udrClass, properties, methodCall.MethodType, methodCall.MethodName, inputs);
+        preamble.Decompose(udrClass, properties, methodCall.MethodType, methodCall.MethodName, inputs);
       }
 
       methodCall.InputTerminals.ForEach(input => WiringHelpers.WireTogether(inputs[input.Name], input));
       PrintAdded("Property-node preamble", diagram, ref nodeCount);
-      Console.WriteLine("  then " + methodCall + ": " + string.Join(", ", methodCall.InputTerminals.Select(input => input.Name + " <- " + input.ConnectedTerminal)));
+      PrintNodes(new[] { methodCall }, "  then ");
       var outputs = new Dictionary<string, MethodOutputTerminalInfo> { ["MethodNodeError"] = new MethodOutputTerminalInfo { MethodTerminal = methodCall.OutputTerminals[0] } };
       foreach (var parameter in methodCall.MethodType.GetParameters().Where(parameter => parameter.IsInOut))
       {
         outputs[parameter.Name] = new MethodOutputTerminalInfo { MethodTerminal = methodCall.GetTerminalInfo(parameter).Output };
       }
 
-      foreach (var postamble in container.GetExports<IUdrPropertyNodePostamble, IDictionary<string, object>>().Where(part => udrClass.IsOfUdrNamespace((string)part.Metadata["UdrNamespace"])))
+      foreach (var postamble in PartsFor<IUdrPropertyNodePostamble>(container, udrClass))
       {
-        postamble.Value.Decompose(udrClass, properties, methodCall.MethodType, methodCall.MethodName, outputs);
+        postamble.Decompose(udrClass, properties, methodCall.MethodType, methodCall.MethodName, outputs);
       }
 
       PrintAdded("Property-node postamble", diagram, ref nodeCount);
       Console.WriteLine("  MethodReturnedError now comes from " + outputs["MethodReturnedError"].MethodTerminal);
+    }
+
+    /// <summary>
+    /// Gives the property-node parts whose export metadata names the UDR class's namespace.
+    /// </summary>
+    private static IEnumerable<T> PartsFor<T>(CompositionContainer container, NIType udrClass)
+    {
+      return container.GetExports<T, IDictionary<string, object>>().Where(part => udrClass.IsOfUdrNamespace((string)part.Metadata["UdrNamespace"])).Select(part => part.Value);
     }
 
     /// <summary>

@@ -32,9 +32,12 @@ namespace NationalInstruments.UsrpHost.Tests
     }
 
     [Fact]
-    public async Task KeepsItsListUntilRefreshed()
+    public async Task KeepsItsListUntilRefreshedButNotAfterADriverError()
     {
       var provider = CreateProvider();
+      setenv("NIUSRP_DEVICES", "usrp-a", 1);
+      Assert.Empty(await Devices(provider));
+      Assert.True(provider.HaveResourcesChanged(null, null));
       setenv("NIUSRP_DEVICES", "usrp-a,S1,M1", 1);
       Assert.Equal(new[] { "usrp-a" }, await Devices(provider));
       setenv("NIUSRP_DEVICES", "usrp-b,S2,M2", 1);

@@ -67,9 +67,9 @@ namespace NationalInstruments.UsrpHost.Refnum
           var resultant = NativeMethods.niUSRP_FindDevices_Fast(0, null, ref devCount);
           
           // If there is no devices, return an empty enumerable.
-          if (resultant > 0)
+          if (resultant != 0)
           {
-            // A positive driver result is treated as failure; _refreshHandled stays false, so the
+            // A nonzero driver result is treated as failure; _refreshHandled stays false, so the
             // next call queries the driver again.
             _firstRun = false;
             return Enumerable.Empty<IONameControlResource>();
@@ -90,13 +90,14 @@ namespace NationalInstruments.UsrpHost.Refnum
           resultant = NativeMethods.niUSRP_FindDevices_Fast(devCount, _deviceList, ref devCount);
 
           // If there is no devices, return an empty enumerable.
-          if (resultant > 0)
+          if (resultant != 0)
           {
-            // The second call can report fewer devices than the first. The array keeps its
-            // original length and every entry is still listed.
             _firstRun = false;
             return Enumerable.Empty<IONameControlResource>();
           }
+
+          // The second call can report fewer devices than the first; only the filled entries are kept.
+          Array.Resize(ref _deviceList, devCount);
 
           // Only a full, successful query stops further queries until the next Refresh.
           _firstRun = false;

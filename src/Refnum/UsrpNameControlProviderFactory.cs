@@ -81,10 +81,7 @@ namespace NationalInstruments.UsrpHost.Refnum
           // driver buffers of the size it writes into.
           for (var i = 0; i < devCount; i++)
           {
-            // The arguments are passed as address, serial, model, but the constructor's parameter
-            // order is address, model, serial. This is harmless only while all three lengths are
-            // equal.
-            _deviceList[i] = new NativeMethods.UsrpDevice(new string(' ', AddressLength), new string(' ', SerialNumberLength), new string(' ', ModelLength));
+            _deviceList[i] = new NativeMethods.UsrpDevice(new string(' ', AddressLength), new string(' ', ModelLength), new string(' ', SerialNumberLength));
           }
           // Populate the index array with the device list information
           resultant = NativeMethods.niUSRP_FindDevices_Fast(devCount, _deviceList, ref devCount);
@@ -282,17 +279,17 @@ namespace NationalInstruments.UsrpHost.Refnum
         /// <summary>
         /// The address given to USRP (not the visa resource name => user has to know if there is an address pre_fix)
         /// </summary>
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 128)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = AddressLength)]
         public string Address;
         /// <summary>
         /// USRP's serial number
         /// </summary>
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 128)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = SerialNumberLength)]
         public string SerialNumber;
         /// <summary>
         /// USRP's model
         /// </summary>
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 128)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = ModelLength)]
         public string Model;
 
         /// <summary>

@@ -105,7 +105,7 @@ namespace NationalInstruments.UsrpHost.Refnum.Dfir
       WiringHelpers.WireTogether(methodOutputTerminals["UDR_Session"].MethodTerminal, functionSessionTerminalInfo.Input);
 
       // Pass a "place-holder" to the parameters, which cannot be NULL
-      Constant errorCodeZeroConstant = Constant.Create(trueDiagram, (object)0, PFTypes.Int32);
+      Constant errorCodeZeroConstant = Constant.Create(trueDiagram, 0, PFTypes.Int32);
       // The buffer is 512 characters, and its length is passed as the size, so the two values
       // cannot disagree.
       var errorDescriptionBufferString = new string(' ', 512);

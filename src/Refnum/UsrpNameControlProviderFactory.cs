@@ -3,6 +3,7 @@ namespace NationalInstruments.UsrpHost.Refnum
   using NationalInstruments.Core;
   using NationalInstruments.ExecutionFramework;
   using NationalInstruments.SourceModel.Envoys;
+  using NationalInstruments.UsrpHost.Common;
   using System;
   using System.Collections.Generic;
   using System.ComponentModel.Composition;
@@ -125,11 +126,10 @@ namespace NationalInstruments.UsrpHost.Refnum
     /// </summary>
     public IEnumerable<string> SupportedUdrNamespaces
     {
-      // A lazy iterator yields the namespace each time it is enumerated. It must match
-      // UsrpRefnumConstants.UdrNamespace.
+      // A lazy iterator yields the namespace each time it is enumerated.
       get
       {
-        yield return "niUSRP.udr";
+        yield return UsrpRefnumConstants.UdrNamespace;
       }
     }
 
@@ -140,8 +140,7 @@ namespace NationalInstruments.UsrpHost.Refnum
     {
       get
       {
-        // Must match UsrpRefnumConstants.UdrClass.
-        yield return "niUSRPClass";
+        yield return UsrpRefnumConstants.UdrClass;
       }
     }
 
@@ -313,7 +312,7 @@ namespace NationalInstruments.UsrpHost.Refnum
       /// <param name="devices">The native method array of structs does not throw, it just writes on a previously allocated memory place.</param>
       /// <param name="num_devices">The number of devices that were populated on the array.</param>
       /// <returns>The error code for the query.</returns>
-      [DllImport("niusrp2.dll", EntryPoint = "niUSRP_FindDevices_Fast", CallingConvention = CallingConvention.StdCall)]
+      [DllImport(UsrpHostConstants.UsrpDllName, EntryPoint = "niUSRP_FindDevices_Fast", CallingConvention = CallingConvention.StdCall)]
       public static extern int niUSRP_FindDevices_Fast(int devicesArraySize, [In, Out] UsrpDevice[] devices, ref int num_devices);
     }
 

@@ -3,6 +3,7 @@ namespace NationalInstruments.UsrpHost.Refnum.Dfir
   using NationalInstruments.DataTypes;
   using NationalInstruments.Dfir;
   using NationalInstruments.Linking;
+  using NationalInstruments.UsrpHost.Common;
   using NationalInstruments.VI.Dfir;
   using System;
   using System.Collections.Generic;
@@ -17,7 +18,7 @@ namespace NationalInstruments.UsrpHost.Refnum.Dfir
   [PartMetadata("ExportIdentifier", "ProductLevel:Base")]
   // We'll apply it to our class - we only need to provide info for the niUSRP class specifically -
   // not for any of the other classes in the NI-USRP UDR.
-  [UdrPropertyNodePreambleNamespace("niUSRP.udr")]
+  [UdrPropertyNodePreambleNamespace(UsrpRefnumConstants.UdrNamespace)]
   public class UsrpPropertyNodePostamble : IUdrPropertyNodePostamble
   {
     /// <summary>
@@ -81,7 +82,7 @@ namespace NationalInstruments.UsrpHost.Refnum.Dfir
       const int ErrorDescriptionBufferParameter = 3;
 
       // This makes the getError call. Making the error interpretation more malleable according to what comes from GetError
-      NativeMethodTypeBuilder nativeMethodTypeBuilder = new NativeMethodTypeBuilder("niusrp2.*", "niUSRP_GetError", CallingConvention.StdCall)
+      NativeMethodTypeBuilder nativeMethodTypeBuilder = new NativeMethodTypeBuilder(UsrpHostConstants.UsrpPlatformAgnosticLibraryName, "niUSRP_GetError", CallingConvention.StdCall)
       {
         ReturnType = PFTypes.Int32
       };

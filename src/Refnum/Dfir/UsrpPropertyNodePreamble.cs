@@ -4,6 +4,7 @@ namespace NationalInstruments.UsrpHost.Refnum.Dfir
   using NationalInstruments.DataTypes;
   using NationalInstruments.Dfir;
   using NationalInstruments.Linking;
+  using NationalInstruments.UsrpHost.Common;
   using NationalInstruments.VI.Dfir;
   using System;
   using System.Runtime.InteropServices;
@@ -18,7 +19,7 @@ namespace NationalInstruments.UsrpHost.Refnum.Dfir
   [PartMetadata("ExportIdentifier", "ProductLevel:Base")]
   // We'll apply it to our class - we only need to provide info for the niUSRP class specifically -
   // not for any of the other classes in the NI-USRP UDR.
-  [UdrPropertyNodePreambleNamespace("niUSRP.udr")]
+  [UdrPropertyNodePreambleNamespace(UsrpRefnumConstants.UdrNamespace)]
   public class UsrpPropertyNodePreamble : IUdrPropertyNodePreamble
   {
     /// <summary>

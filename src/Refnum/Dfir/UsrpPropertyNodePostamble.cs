@@ -124,16 +124,16 @@ namespace NationalInstruments.UsrpHost.Refnum.Dfir
       WiringHelpers.WireTogether(errorDescriptionBufferTerminalInfo.Output, concatenate.GetInputTerminal(2));
 
       // Selects between the additionally created error message and the previous one in case we don't receive anything from GetError
-      var isError = SelectPrimitive.Create(trueDiagram);
-      var errorChecker = IsEmptyStringOrPathPrimitive.Create(trueDiagram);
+      var sourceSelector = SelectPrimitive.Create(trueDiagram);
+      var emptyDescriptionChecker = IsEmptyStringOrPathPrimitive.Create(trueDiagram);
 
       // Wires them through the truth table
-      WiringHelpers.WireTogether(errorDescriptionBufferTerminalInfo.Output, errorChecker.StringOrPathTerminal);
+      WiringHelpers.WireTogether(errorDescriptionBufferTerminalInfo.Output, emptyDescriptionChecker.StringOrPathTerminal);
       // If the driver returns empty text, the original source is kept, so an error never ends up
       // with only a newline appended.
-      WiringHelpers.WireTogether(errorChecker.IsEmptyTerminal, isError.STerminal);
-      WiringHelpers.WireTogether(errorUnbundlePropertyNode.PropertyItems[0].Terminal, isError.TTerminal);
-      WiringHelpers.WireTogether(concatenate.StringOutTerminal, isError.FTerminal);
+      WiringHelpers.WireTogether(emptyDescriptionChecker.IsEmptyTerminal, sourceSelector.STerminal);
+      WiringHelpers.WireTogether(errorUnbundlePropertyNode.PropertyItems[0].Terminal, sourceSelector.TTerminal);
+      WiringHelpers.WireTogether(concatenate.StringOutTerminal, sourceSelector.FTerminal);
 
       // Rebuilds the cluster with proper text caught from the UDR Driver, or default LabVIEW caught data
       PropertyNode errorBundlePropertyNode = PropertyNode.Create(trueDiagram, PFTypes.Error, false);
@@ -142,7 +142,7 @@ namespace NationalInstruments.UsrpHost.Refnum.Dfir
       // Only the source field is written; the code and status are carried over from the incoming
       // error.
       WiringHelpers.WireTogether(errorTunnelInput.GetInnerTerminal(trueDiagram.Index), errorBundlePropertyNode.InstanceInTerminal);
-      WiringHelpers.WireTogether(isError.SelectTrueOrFalseTerminal, errorBundlePropertyNode.PropertyItems[0].Terminal);
+      WiringHelpers.WireTogether(sourceSelector.SelectTrueOrFalseTerminal, errorBundlePropertyNode.PropertyItems[0].Terminal);
       WiringHelpers.WireTogether(errorBundlePropertyNode.InstanceOutTerminal, errorTunnelOutput.GetInnerTerminal(trueDiagram.Index));
 
       // Routes the method's returned error through the output of the case structure.
